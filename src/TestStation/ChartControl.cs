@@ -1,0 +1,10 @@
+namespace TestStation
+{
+    class ChartControl
+    {
+        public ChartControl()
+        {
+
+        }
+    }
+}
