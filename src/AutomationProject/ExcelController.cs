@@ -19,7 +19,7 @@ namespace AutomationProject
 
         public Excel.Worksheet openExcel(Excel.Application xlApp, string documentName, string sheetName)
         {
-            xlWorkbook = xlApp.Workbooks.Open(path + "\\data\\" + documentName);
+            xlWorkbook = xlApp.Workbooks.Open(System.IO.Path.Combine(path, "data", documentName));
             Excel.Worksheet xlWorksheet = (Excel.Worksheet)xlWorkbook.Worksheets[sheetName];
             return xlWorksheet;
         }

@@ -26,6 +26,10 @@ namespace AutomationProject
             public policy policy;
         }
 
+        public struct defaultTimeFrame
+        {
+        }
+
         public struct recurringPolicy
         {
             public string step;
@@ -98,7 +102,7 @@ namespace AutomationProject
 
         }
         private static string path = Directory.GetParent(Directory.GetCurrentDirectory()).Parent.FullName;
-        private static IWebDriver driver = new ChromeDriver(path+"\\data\\chromedriver");
+        private static IWebDriver driver = new ChromeDriver(Path.Combine(path, "data", "chromedriver"));
         private static WebDriverWait wait = new WebDriverWait(driver, TimeSpan.FromSeconds(120));
 
         private static string test_url;
