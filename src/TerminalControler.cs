@@ -30,8 +30,6 @@ namespace AutomationProject
         
         public static void SerialPortProgram()
         {
-            port.DataReceived += new SerialDataReceivedEventHandler(port_DataReceived);
-
             if (port.IsOpen)
             {
                 port.Close();
@@ -45,8 +43,20 @@ namespace AutomationProject
                 MessageBox.Show("make sure port is existing and closed on other platforms");
             }
             
-  
-           Application.Run();
+            // Mono's SerialPort never raises DataReceived: this thread hands on each received line
+            while (port.IsOpen)
+            {
+                try
+                {
+                    if (port.BytesToRead > 0)
+                        port_DataReceived(port, null);
+                    else
+                        System.Threading.Thread.Sleep(10);
+                }
+                catch (Exception) when (!port.IsOpen)
+                {
+                }
+            }
         }
         public static void closePort()
         {
@@ -1042,7 +1052,7 @@ namespace AutomationProject
             string pattern = @"(\d+(?:\-\d+){1}\s\d+(?::\d+){2}\s->\s)";
             print = Regex.Replace(print, pattern, "");
             string[] lines = print.Split(new string[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
-            var rows = print.Split(Environment.NewLine.ToCharArray())
+            var rows = lines
                 .SkipWhile(row => !row.Contains(command))
                 .Where(row => !row.Contains("SHELL"))
                 .Where(row => !row.Contains("GPRSM"))

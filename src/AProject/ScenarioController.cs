@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using SeleniumExtras.WaitHelpers;
 using System;
 using System.Collections.Generic;
@@ -17,14 +18,14 @@ namespace AutomationProject
         private string getFullPath(string fileName)
         {
             string path = Directory.GetParent(Directory.GetCurrentDirectory()).Parent.FullName;
-            string path2 = path + "\\data\\" + fileName;
+            string path2 = Path.Combine(path, "data", fileName);
             return path2;
         }
 
         private string getDirectoryPAth(string directoryName)
         {
             string path = Directory.GetParent(Directory.GetCurrentDirectory()).Parent.FullName;
-            string path2 = path + "\\data\\" + directoryName + "\\";
+            string path2 = Path.Combine(path, "data", directoryName) + Path.DirectorySeparatorChar;
             return path2;
         }
 
@@ -105,7 +106,7 @@ namespace AutomationProject
                         Report.detailOutput.WriteLine("cannot get EditData array");
                         return;
                     }
-                    dynamic shouldSucceed = getValueFromDictionary(((dynamic)editDataArr[2]), "shouldSuccess");
+                    dynamic shouldSucceed = ((JObject)editDataArr[2])["shouldSuccess"]?.ToObject<object>();
                     bool succ;
                     if (shouldSucceed is bool)
                     {
@@ -118,7 +119,11 @@ namespace AutomationProject
                     }
                     Report.detailOutput.WriteLine("EditData:");
                     Report.detailOutput.WriteLine("editData = {0}", editDataArr[1]);
-                    bool success = await this.executeTest(((dynamic)editDataArr[1]));
+                    await TerminalControler.initForTestSuite();
+                    TerminalControler.startTestLog();
+                    bool success = await this.executeTest(((JArray)editDataArr[1]).ToObject<object[]>());
+                    await TerminalControler.endForTestSuite();
+                    TerminalControler.stopTestLog();
                     if(succ && !success)
                     {
                         await this.runBasicTest();
@@ -153,9 +158,13 @@ namespace AutomationProject
                 }
                 Report.detailOutput.WriteLine("BasicTestData:");
                 Report.detailOutput.WriteLine("basicTestData = {0}", basicTestDataArr[1]);
-                Task<bool> task = this.executeTest(((dynamic)basicTestDataArr[1]));
+                await TerminalControler.initForTestSuite();
+                TerminalControler.startTestLog();
+                Task<bool> task = this.executeTest(((JArray)basicTestDataArr[1]).ToObject<object[]>());
                 bool success = await task;
-                dynamic shouldSucceed = getValueFromDictionary(((dynamic)basicTestDataArr[2]), "shouldSuccess");
+                await TerminalControler.endForTestSuite();
+                TerminalControler.stopTestLog();
+                dynamic shouldSucceed = ((JObject)basicTestDataArr[2])["shouldSuccess"]?.ToObject<object>();
                 if (shouldSucceed is bool)
                 {
                     if ((shouldSucceed && !success) || (!shouldSucceed && success))
