@@ -7,6 +7,8 @@ set -u
 cd "$(dirname "$0")"
 root=$(pwd)
 export PORTAL_PORT=${PORTAL_PORT:-8080} CONSOLE_PORT=${CONSOLE_PORT:-9751} DAQ_PORT=${DAQ_PORT:-9750}
+# two buffers never pass within the program's 20-second polling; tests use the shortest such period
+[ "${1:-}" = test ] && export BUFFER_SECONDS=${BUFFER_SECONDS:-30}
 export PORTAL_USER=${PORTAL_USER:-tester@water.test} PORTAL_PASSWORD=${PORTAL_PASSWORD:-water}
 pids=()
 cleanup() {

@@ -3,6 +3,7 @@ using NUnit.Framework;
 
 namespace AutomationProject.Tests
 {
+    [Order(1)]
     public class ExcelControllerTests
     {
         private const string Sheet = "PN_parameters_PRD_ver 1.3.xlsx";

@@ -11,6 +11,7 @@ using TestStation;
 
 namespace AutomationProject.Tests
 {
+    [Order(1)]
     public class TestStationTests
     {
         private static string Recording(string leak) => Path.Combine(Setup.Root, "data", "waterFlow", leak + ".bin");

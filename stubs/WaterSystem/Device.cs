@@ -130,7 +130,7 @@ namespace WaterSystem
                 row = AddRow(true, opcode, fields);
                 row.Policy = policy;
             }
-            Run(() => { Thread.Sleep(1000); Handle(row); });
+            Run(() => { Thread.Sleep(300); Handle(row); });
             return row;
         }
 

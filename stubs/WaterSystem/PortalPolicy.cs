@@ -95,7 +95,7 @@ function pickMinute(i,m){P[i].mi=m;update(i);show(i,'timepicker-picker');}";
             form.Append("<div id=\"date_end\">End <input id=\"policy_end_date\" name=\"end\" autocomplete=\"off\"><span class=\"glyphicon glyphicon-calendar\" onclick=\"openPicker(1)\">cal</span></div><p>");
             foreach (string day in Days)
                 form.AppendFormat("<input type=\"checkbox\" id=\"{0}\" name=\"days\" value=\"{0}\"><label for=\"{0}\">{0}</label> ", day);
-            form.Append("</p><input type=\"submit\" name=\"commit\" value=\"Save\" onclick=\"return kind!='DEFAULT'||confirm('You are about to change the default policy. Are you sure?')\"></form>");
+            form.Append("</p><input type=\"submit\" name=\"commit\" value=\"Save\" onclick=\"return this.form.kind.value!='DEFAULT'||confirm('You are about to change the default policy. Are you sure?')\"></form>");
             form.Append("<p><a href=\"#\" onclick=\"tab('recurring');return false\">Recurring Policy</a> <a href=\"#\" onclick=\"tab('exceptions');return false\">Policy Exceptions</a></p>");
             form.Append("<div id=\"recurring\" style=\"display:none\"><a href=\"#\" onclick=\"setKind('PERIODIC');return false\">Add Recurring Policy</a>" + PolicyTable(root, "PERIODIC") + "</div>");
             form.Append("<div id=\"exceptions\" style=\"display:none\"><a href=\"#\" onclick=\"setKind('ONETIME');return false\">Add Exception</a>" + PolicyTable(root, "ONETIME") + "</div>");
