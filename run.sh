@@ -47,7 +47,7 @@ chmod +x data/chromedriver/chromedriver
 
 export LD_PRELOAD="$root/bin/Debug/serial_shim.so"
 if [ "${1:-}" = test ]; then
-    dotnet test tests/AutomationProject.Tests.csproj -nologo
+    dotnet test tests/AutomationProject.Tests.csproj -nologo "${@:2}"
 else
     echo "In the login form, Water System Link: http://127.0.0.1:$PORTAL_PORT/water_systems/1"
     echo "User Name: $PORTAL_USER   Password: $PORTAL_PASSWORD   Tester Name: any"
