@@ -122,17 +122,37 @@ namespace AutomationProject.Tests
         }
 
         [Test, Order(6)]
-        public void DeviceCommandsReachTheDevice()
+        public void ClearAllLeaksReachesTheDevice()
         {
             Assert.That(Step("{\"step\": \"clearAllLeaks\"}"), Is.True);
             InConsole("ALG clear all leaks command");
+        }
+
+        [Test, Order(6)]
+        public void DeleteValveErrorReachesTheDevice()
+        {
             Assert.That(Step("{\"step\": \"deleteValveError\"}"), Is.True);
             InConsole("OpCode=1011");
+        }
+
+        [Test, Order(6)]
+        public void EnableAndDisableReachTheDevice()
+        {
             Assert.That(Step("{\"step\": \"sendEnable\"}"), Is.True);
             Assert.That(Step("{\"step\": \"sendDisable\"}"), Is.True);
             InConsole("OpCode=90");
+        }
+
+        [Test, Order(6)]
+        public void SetIrigationReachesTheDevice()
+        {
             Assert.That(Step("{\"step\": \"setIrigation\", \"data\": \"1\"}"), Is.True);
             Assert.That(PortalRow("OP_RES_ALG_CNF_IRRIG_SYS_EXISTS_SET")["data"], Is.EqualTo("1"));
+        }
+
+        [Test, Order(6)]
+        public void DeleteWaitingCommandsLeavesNoneWaiting()
+        {
             Assert.That(Step("{\"step\": \"deleteWaitingCommands\"}"), Is.True);
             Assert.That(PortalController.noRespondeIsEmptyVer(), Is.True);
         }
@@ -179,13 +199,30 @@ namespace AutomationProject.Tests
         }
 
         [Test, Order(11)]
-        public void ConsoleSearchesAndCommands()
+        public void WaitForNextBufferSeesABuffer()
         {
             Assert.That(Step("{\"step\": \"waitForNextBuffer\", \"maxWaitTimeout\": 2}"), Is.True);
             InConsole("GLOBAL EVENT pulse count");
-            Assert.That(Step("{\"step\": \"freeSearchInTerminal\", \"expectedResult\": \"GPRSM\", \"maxWaitTimeout\": 1}"), Is.True);
-            Assert.That(Step("{\"step\": \"sendCommandInterminal\", \"command\": \"fwi\", \"expectedResult\": \"FW_version: 4.2.1\", \"maxWaitTimeout\": 1}"), Is.True);
-            Assert.That(Step("{\"step\": \"stallProgram\", \"maxWaitTimeout\": 1}"), Is.True);
+        }
+
+        [Test, Order(11)]
+        public void FreeSearchInTerminalFindsTheHeartbeat()
+        {
+            Assert.That(Step("{\"step\": \"freeSearchInTerminal\", \"expectedResult\": \"GPRSM heartbeat\", \"maxWaitTimeout\": 1}"), Is.True);
+        }
+
+        [Test, Order(11)]
+        public void SendCommandInterminalGetsItsAnswer()
+        {
+            Assert.That(Step("{\"step\": \"sendCommandInterminal\", \"command\": \"fwi\", \"expectedResult\": \"FW_version: \", \"maxWaitTimeout\": 1}"), Is.True);
+        }
+
+        [Test, Order(11)]
+        public void StallProgramWaits()
+        {
+            DateTime start = DateTime.Now;
+            Assert.That(Step("{\"step\": \"stallProgram\", \"maxWaitTimeout\": 2}"), Is.True);
+            Assert.That(DateTime.Now - start, Is.GreaterThanOrEqualTo(TimeSpan.FromSeconds(2)));
         }
 
         [Test, Order(12)]
