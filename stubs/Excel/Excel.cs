@@ -22,19 +22,13 @@ namespace Microsoft.Office.Interop.Excel
 
     public class Workbooks
     {
-        private readonly List<Workbook> open = new List<Workbook>();
-
+        // the file is read whole when opened: nothing stays open
         public Workbook Open(string fileName)
         {
-            var workbook = new Workbook(fileName);
-            open.Add(workbook);
-            return workbook;
+            return new Workbook(fileName);
         }
 
-        public void Close()
-        {
-            open.Clear();
-        }
+        public void Close() { }
     }
 
     public class Workbook

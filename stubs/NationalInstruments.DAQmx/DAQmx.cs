@@ -13,7 +13,7 @@ namespace NationalInstruments.DAQmx
 
     public enum ChannelLineGrouping { OneChannelForEachLine }
 
-    public class Task : IDisposable
+    public class Task
     {
         internal string physicalChannel;
 
@@ -27,23 +27,14 @@ namespace NationalInstruments.DAQmx
         public AOChannelCollection AOChannels { get; }
         public DOChannelCollection DOChannels { get; }
         public DaqStream Stream { get; }
-
-        public void Dispose()
-        {
-            Stream.Dispose();
-        }
     }
 
     public class AOChannel
     {
-        internal AOChannel(string physicalChannel) { PhysicalName = physicalChannel; }
-        public string PhysicalName { get; }
     }
 
     public class DOChannel
     {
-        internal DOChannel(string lines) { PhysicalName = lines; }
-        public string PhysicalName { get; }
     }
 
     public class AOChannelCollection
@@ -55,7 +46,7 @@ namespace NationalInstruments.DAQmx
             double minimumValue, double maximumValue, AOVoltageUnits units)
         {
             task.physicalChannel = physicalChannelName;
-            return new AOChannel(physicalChannelName);
+            return new AOChannel();
         }
     }
 
@@ -67,11 +58,11 @@ namespace NationalInstruments.DAQmx
         public DOChannel CreateChannel(string lines, string nameToAssignChannel, ChannelLineGrouping grouping)
         {
             task.physicalChannel = lines;
-            return new DOChannel(lines);
+            return new DOChannel();
         }
     }
 
-    public class DaqStream : IDisposable
+    public class DaqStream
     {
         private readonly Task task;
         private readonly UdpClient udp = new UdpClient();
@@ -87,11 +78,6 @@ namespace NationalInstruments.DAQmx
         {
             byte[] datagram = Encoding.ASCII.GetBytes(task.physicalChannel + " " + value);
             udp.Send(datagram, datagram.Length, "127.0.0.1", port);
-        }
-
-        public void Dispose()
-        {
-            udp.Close();
         }
     }
 
