@@ -18,7 +18,7 @@ namespace AutomationProject
             if (!set)
             {
                 sc.closeAll();
-                return;
+                Environment.Exit(0);
             }
             int count = 0;
             while (count<1)
@@ -30,6 +30,7 @@ namespace AutomationProject
             }
             sc.closeAll();
             Console.WriteLine("Done!");
+            Environment.Exit(0);
         }
     }
 }
