@@ -201,6 +201,8 @@ namespace AutomationProject.Tests
         [Test, Order(11)]
         public void WaitForNextBufferSeesABuffer()
         {
+            // the search reads the console's last line: let it be one of this test's own
+            while (TerminalControler.getTestLog() == string.Empty) Thread.Sleep(100);
             Assert.That(Step("{\"step\": \"waitForNextBuffer\", \"maxWaitTimeout\": 2}"), Is.True);
             InConsole("GLOBAL EVENT pulse count");
         }
