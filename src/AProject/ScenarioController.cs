@@ -52,6 +52,7 @@ namespace AutomationProject
             if (!res)
             {
                 MessageBox.Show("No data recieved in terminal port, please try to do reset from the device ");
+                System.Threading.SynchronizationContext.SetSynchronizationContext(null); // under Mono the box leaves a Windows Forms context here, and the awaits below would post to a loop that never runs
                 ter = TerminalControler.terminalCheck();
                 res = await ter;
                 if (!res)
