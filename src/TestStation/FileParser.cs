@@ -20,7 +20,7 @@ namespace TestStation
         {
             try
             {
-                _br = new BinaryReader(new FileStream(_filePath, FileMode.Open));
+                _br = new BinaryReader(new FileStream(_filePath, FileMode.Open, FileAccess.Read));
                 _fileLength = new FileInfo(_filePath).Length;
                 _fileCurrentPos = 0;
                 return true;
@@ -64,7 +64,7 @@ namespace TestStation
                 {
                     int numberOfBitsToShift = i * 8 * 2;
 
-                    double value = (UInt32)(_br.ReadUInt16() << numberOfBitsToShift);
+                    double value = (UInt64)_br.ReadUInt16() << numberOfBitsToShift;
                     totalValue += value;
                 }
             }
@@ -108,7 +108,7 @@ namespace TestStation
                     voltageValue = voltageValue > 0 ? 0 : 3.3;
 
                     timeValuesList.Add(new Tuple<UInt32, double>(timeValueMs, voltageValue));
-                    _fileCurrentPos += NUM_OF_BYTES_PER_TIME_VALUE;
+                    _fileCurrentPos += voltageValue > 0 ? 0 : NUM_OF_BYTES_PER_TIME_VALUE; // the pulse reads nothing, the interval after it reads its value
                 }
             }
             else

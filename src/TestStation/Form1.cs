@@ -57,6 +57,7 @@ namespace TestStation
                 }
                 if (output == null || (output is DigitalOut) != digital)
                 {
+                    output?.setOutput(0);
                     output = digital ? (Output)new DigitalOut() : new AnalogOut();
                     output.init();
                 }
@@ -94,6 +95,14 @@ namespace TestStation
             {
                 playThread.Join();
             }
+        }
+
+        /// <summary>
+        /// closing the window, by its close button too, stops the water flow
+        /// </summary>
+        private void Form1_FormClosed(object sender, FormClosedEventArgs e)
+        {
+            stopPlaying();
         }
 
         private void stopButton_Click(object sender, EventArgs e)
@@ -167,6 +176,7 @@ namespace TestStation
             this.Name = "Form1";
             this.Text = "Test Station";
             this.Load += new System.EventHandler(this.Form1_Load);
+            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.Form1_FormClosed);
             this.ResumeLayout(false);
             this.PerformLayout();
         }
