@@ -242,8 +242,9 @@ namespace AutomationProject.Tests
         public async Task ScenarioFallsBackToTheBasicTestAndCloses()
         {
             string scenarioFile = Path.Combine(Setup.Root, "data", "autoEdit.csv");
-            string mainReport = Path.Combine(Setup.Root, "data", "report", string.Format("mainOutput_{0}.txt", DateTime.Now.ToString("yyyy-MM-dd")));
-            string logReport = Path.Combine(Setup.Root, "data", "report", string.Format("logs_{0}.txt", DateTime.Now.ToString("yyyy-MM-dd")));
+            // the files the program opened at its start, whatever the date is now
+            string mainReport = ((FileStream)((StreamWriter)Report.mainOutput).BaseStream).Name;
+            string logReport = ((FileStream)((StreamWriter)Report.logOut).BaseStream).Name;
             string shipped = File.ReadAllText(scenarioFile);
             long mainBefore = new FileInfo(mainReport).Length, logBefore = new FileInfo(logReport).Length;
             File.WriteAllText(scenarioFile, @"{
