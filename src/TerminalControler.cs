@@ -144,12 +144,14 @@ namespace AutomationProject
             string fs = "FsErr";
             string noErrors = "No file system errors";
             bool res = false;
+            bool timeOut = false;
 
             var waitTask = Task.Run(async () =>
             {
                 bool sent = false;
                 while (!sent)
                 {
+                    if (timeOut) return;
                     Task<bool> ver = searchForWord(noErrors, (int)TimeSpan.FromSeconds(20).TotalMilliseconds);
                     while (!port.IsOpen)
                     {
@@ -166,6 +168,7 @@ namespace AutomationProject
 
             if (waitTask != await Task.WhenAny(waitTask, Task.Delay((int)TimeSpan.FromMinutes(5).TotalMilliseconds)))
             { 
+                      timeOut = true;
                       res = false;
                     //TimeOut
             }
@@ -178,12 +181,14 @@ namespace AutomationProject
             string Errors = "FS Errors";
             string noErrors = "No file system errors";
             bool res = false;
+            bool timeOut = false;
 
             var waitTask = Task.Run(async () =>
             {
                 bool sent = false;
                 while (!sent)
                 {
+                    if (timeOut) return;
                     Task<bool> ver = searchForWord(noErrors, (int)TimeSpan.FromSeconds(20).TotalMilliseconds);
                     Task<bool> ver2 = searchForWord(Errors, (int)TimeSpan.FromSeconds(20).TotalMilliseconds);
                     while (!port.IsOpen)
@@ -200,6 +205,7 @@ namespace AutomationProject
 
             if (waitTask != await Task.WhenAny(waitTask, Task.Delay((int)TimeSpan.FromMinutes(5).TotalMilliseconds)))
             {
+                timeOut = true;
                 res = false;
                 //TimeOut
             }
@@ -247,10 +253,12 @@ namespace AutomationProject
                     break;
             }
             List<string> verifList = DataBase.terminalValid[commadName];
+            bool timeOut = false;
             Task <bool >waitTask = Task.Run(async () =>
             {
                 while (!logCheck(verifList))
                 {
+                    if (timeOut) return false;
                     await Task.Delay((int)TimeSpan.FromSeconds(20).TotalMilliseconds);
                 }
                 Report.detailOutput.WriteLine("{0} verified in terminal", commadName);
@@ -259,6 +267,7 @@ namespace AutomationProject
 
             if (waitTask != await Task.WhenAny(waitTask, Task.Delay((int)TimeSpan.FromMinutes(timeout).TotalMilliseconds)))
             {
+                timeOut = true;
                 Report.detailOutput.WriteLine("couldn't verify {0} in terminal, one of {1} isn't in logs", commadName, String.Join(",", verifList));
                 return false;
             }
@@ -417,10 +426,12 @@ namespace AutomationProject
         public static async Task<bool> freeSearchInTerminal(string wordToSearch, int timeout)
         {
             Console.Out.Flush();
+            bool timeOut = false;
             Task<bool> waitTask = Task.Run(async () =>
             {
                 while (!logFreeCheck(wordToSearch))
                 {
+                    if (timeOut) return false;
                     await Task.Delay((int)TimeSpan.FromSeconds(20).TotalMilliseconds);
                 }
                 Report.detailOutput.WriteLine("{0} verified in termianl", wordToSearch);
@@ -429,6 +440,7 @@ namespace AutomationProject
 
             if (waitTask != await Task.WhenAny(waitTask, Task.Delay((int)TimeSpan.FromMinutes(timeout).TotalMilliseconds)))
             {
+                timeOut = true;
                 Report.detailOutput.WriteLine("couldn't verify {0} in termianl log", wordToSearch);
                 return false;
             }
@@ -670,12 +682,14 @@ namespace AutomationProject
         public static async Task<bool> sendCommand(string command, string verWord, double minutes)
         {
             bool res = false;
+            bool timeOut = false;
 
             var waitTask = Task.Run(async () =>
             {
                 bool sent = false;
                 while (!sent)
                 {
+                    if (timeOut) return;
                     Task<bool> ver = searchForWord(verWord, (int)TimeSpan.FromSeconds(20).TotalMilliseconds);
                     while (!port.IsOpen)
                     {
@@ -686,13 +700,13 @@ namespace AutomationProject
                     }
                     port.WriteLine(command + "\r\n");
                     sent = await ver;
-                    port.WriteLine(command + "\r\n");
                     res = true;
                 }
             });
 
             if (waitTask != await Task.WhenAny(waitTask, Task.Delay((int)TimeSpan.FromMinutes(minutes).TotalMilliseconds)))
             {
+                timeOut = true;
                 res = false;
                 //TimeOut
             }
@@ -744,16 +758,19 @@ namespace AutomationProject
         private static async Task<bool> searchForWord(string word, int timeout)
         {
             bool res = false;
+            bool timeOut = false;
             var waitTask = Task.Run(()=>
             {
                 while (!currentData.Contains(word))
                 {
+                    if (timeOut) return;
                 }
                 res = true;
             });
             if (waitTask != await Task.WhenAny(waitTask, Task.Delay(timeout)))
             {
                 //timeout
+               timeOut = true;
                res = false;
             }
 
@@ -770,10 +787,12 @@ namespace AutomationProject
             int[] buffers;
             int len;
             bool res = false;
+            bool timeOut = false;
             var waitTask = Task.Run(async () =>
             {
                 while (!res)
                 {
+                    if (timeOut) return;
                     buffers = getLitersInBuffers();
                     len = buffers.Length;
                     if (len < 2)
@@ -801,6 +820,7 @@ namespace AutomationProject
 
             if (waitTask != await Task.WhenAny(waitTask, Task.Delay((int)TimeSpan.FromMinutes(timeout).TotalMilliseconds)))
             {
+                timeOut = true;
                 res = false;
                 //TimeOut
             }
@@ -811,10 +831,12 @@ namespace AutomationProject
             int[] buffers;
             int len;
             bool res = false;
+            bool timeOut = false;
             var waitTask = Task.Run(async () =>
             {
                 while (!res)
                 {
+                    if (timeOut) return;
                     buffers = getLitersInBuffers();
                     len = buffers.Length;
                     if (len < 1)
@@ -837,6 +859,7 @@ namespace AutomationProject
 
             if (waitTask != await Task.WhenAny(waitTask, Task.Delay((int)TimeSpan.FromMinutes(timeout).TotalMilliseconds)))
             {
+                timeOut = true;
                 res = false;
                 //TimeOut
             }
@@ -847,10 +870,12 @@ namespace AutomationProject
             int[] buffers;
             int len;
             bool res = false;
+            bool timeOut = false;
             var waitTask = Task.Run(async () =>
             {
                 while (!res)
                 {
+                    if (timeOut) return;
                     buffers = getLitersInBuffers();
                     len = buffers.Length;
                     if (len < 2)
@@ -876,6 +901,7 @@ namespace AutomationProject
 
             if (waitTask != await Task.WhenAny(waitTask, Task.Delay((int)TimeSpan.FromMinutes(timeout).TotalMilliseconds)))
             {
+                timeOut = true;
                 res = false;
                 //TimeOut
             }

@@ -78,6 +78,15 @@ namespace AutomationProject.Tests
             Assert.That(TerminalControler.getTestLog(), Does.Contain(text));
         }
 
+        // a check that gave up sends the device nothing more
+        private static void NoMoreSent(string command, int seconds)
+        {
+            Func<int> sent = () => System.Text.RegularExpressions.Regex.Matches(TerminalControler.getTestLog(), "SHELL> " + command).Count;
+            int before = sent();
+            Thread.Sleep(TimeSpan.FromSeconds(seconds));
+            Assert.That(sent(), Is.EqualTo(before), command + " is still being sent");
+        }
+
         [Test, Order(1)]
         public void DefaultPolicyIsSetInThePortalAndShownByTheDevice()
         {
@@ -217,6 +226,8 @@ namespace AutomationProject.Tests
         public void SendCommandInterminalGetsItsAnswer()
         {
             Assert.That(Step("{\"step\": \"sendCommandInterminal\", \"command\": \"fwi\", \"expectedResult\": \"FW_version: \", \"maxWaitTimeout\": 1}"), Is.True);
+            Assert.That(Step("{\"step\": \"sendCommandInterminal\", \"command\": \"fwi\", \"expectedResult\": \"no such answer\", \"maxWaitTimeout\": 1}"), Is.False);
+            NoMoreSent("fwi", 25);
         }
 
         [Test, Order(11)]
@@ -242,10 +253,11 @@ namespace AutomationProject.Tests
         public async Task ScenarioFallsBackToTheBasicTestAndCloses()
         {
             string scenarioFile = Path.Combine(Setup.Root, "data", "autoEdit.csv");
+            string basicFile = Path.Combine(Setup.Root, "data", "BasicTestData.csv");
             // the files the program opened at its start, whatever the date is now
             string mainReport = ((FileStream)((StreamWriter)Report.mainOutput).BaseStream).Name;
             string logReport = ((FileStream)((StreamWriter)Report.logOut).BaseStream).Name;
-            string shipped = File.ReadAllText(scenarioFile);
+            string shipped = File.ReadAllText(scenarioFile), shippedBasic = File.ReadAllText(basicFile);
             long mainBefore = new FileInfo(mainReport).Length, logBefore = new FileInfo(logReport).Length;
             File.WriteAllText(scenarioFile, @"{
   ""negative steps"": [""a failing step meant to fail, an optional step not awaited"", [
@@ -259,6 +271,11 @@ namespace AutomationProject.Tests
     {""step"": ""stallProgram"", ""stepNameAndDescription"": ""not reached""}
   ], {""shouldSuccess"": true}]
 }");
+            File.WriteAllText(basicFile, shippedBasic.TrimEnd().TrimEnd('}') + @",
+  ""second basic test"": [""a succeeding step meant to fail"", [
+    {""step"": ""stallProgram"", ""stepNameAndDescription"": ""short wait"", ""maxWaitTimeout"": 1}
+  ], {""shouldSuccess"": false}]
+}");
             TerminalControler.stopTestLog(); // as at the program's start: the scenario starts each test's console log
             try
             {
@@ -269,6 +286,7 @@ namespace AutomationProject.Tests
             finally
             {
                 File.WriteAllText(scenarioFile, shipped);
+                File.WriteAllText(basicFile, shippedBasic);
                 scenario.closeAll();
             }
             string main = ReadFrom(mainReport, mainBefore), log = ReadFrom(logReport, logBefore);
@@ -276,6 +294,7 @@ namespace AutomationProject.Tests
             Assert.That(main, Does.Contain("step stallProgram - short wait: FAIL, command wasn't supposed to success"));
             Assert.That(main, Does.Not.Contain("never run"));
             Assert.That(log, Does.Contain("Basic test succeeded."));
+            Assert.That(log, Does.Contain("Basic test didn't succeeded."));  // the second basic test ran too
             Assert.That(log, Does.Contain("FW_version: "));
         }
 

@@ -21,6 +21,8 @@ namespace AutomationProject
                 Environment.Exit(0);
             }
             int count = 0;
+            try
+            {
             while (count<1)
             {
             await sc.TextParser();
@@ -28,7 +30,11 @@ namespace AutomationProject
             Console.WriteLine("count = {0}", count);
             Report.detailOutput.WriteLine("count = {0}", count);
             }
-            sc.closeAll();
+            }
+            finally
+            {
+                sc.closeAll();
+            }
             Console.WriteLine("Done!");
             Environment.Exit(0);
         }

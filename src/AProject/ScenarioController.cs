@@ -68,7 +68,7 @@ namespace AutomationProject
             (bool succ, Dictionary<string, string> editDict, Dictionary<string, string> pipeConfigDict) = val.configVerification();
             DataBase.editDictionary = editDict;
             DataBase.pipeConfigDictionary = pipeConfigDict;
-            return true;
+            return succ;
         }
 
         public void closeAll()
@@ -181,9 +181,8 @@ namespace AutomationProject
                 {
                     Report.detailOutput.WriteLine("Problem with shouldFail field at BasicTestData.csv");
                 }
-                return true;
             }
-            return false;
+            return true;
         }
 
 

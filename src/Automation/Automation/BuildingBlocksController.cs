@@ -28,6 +28,11 @@ namespace AutomationProject
         {
             // we read the routine as text and invoke the required method
             MethodInfo theMethod = this.GetType().GetMethod(methodName);
+            if (theMethod == null || theMethod.ReturnType != typeof(Task<bool>))
+            {
+                Report.detailOutput.WriteLine("no building block {0}", methodName);
+                return false;
+            }
             bool methodResult = await (Task<bool>)theMethod.Invoke(this, new[] { args });
 
             return methodResult;
@@ -273,7 +278,8 @@ namespace AutomationProject
 
         public async Task<bool> valveChange(Dictionary<string, object> arguments)
         {
-            DataBase.valveAction act = (DataBase.valveAction)Enum.Parse(typeof(DataBase.valveAction), arguments["action"].ToString().ToUpper());
+            if (!Enum.TryParse(arguments["action"].ToString().ToUpper(), out DataBase.valveAction act))
+                act = (DataBase.valveAction)(-1); // not a valve action: the default case below
             switch (act)
             {
                 case DataBase.valveAction.CLOSE: return await closeValve(arguments);
@@ -328,7 +334,8 @@ namespace AutomationProject
             {
                 obj = "12345";
             }
-            PortalController.sendOpenValve(obj.ToString());
+            if (!PortalController.sendOpenValve(obj.ToString()))
+                return false;
             var res = valid.openValveVerificationPortal(obj.ToString());
             if (!res)
             {
@@ -472,7 +479,7 @@ namespace AutomationProject
             int waitTimeout = getTimeout(arguments);
             string expectedResult = getExpectedResult(arguments);
             string command = getCommand(arguments);
-            if (expectedResult == null) { return false; }
+            if (expectedResult == null || command == null) { return false; }
             string resultForPrint = "Send command in terminal " + command + " with timeout: " + waitTimeout.ToString() + " and expected result " + expectedResult;
             return await valid.sendCommandInTerminal(command, expectedResult, waitTimeout); 
         }
