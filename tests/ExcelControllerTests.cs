@@ -9,11 +9,18 @@ namespace AutomationProject.Tests
         private const string Sheet = "PN_parameters_PRD_ver 1.3.xlsx";
 
         [Test]
-        public void ExcelFunFindsTheMeterRowByPartOfItsName()
+        public void ExcelFunFindsTheMeterRowByItsName()
         {
-            Dictionary<string, string> row = new ExcelController().excelFun(Sheet, "meters", "displayName", "M-20");
+            Dictionary<string, string> row = new ExcelController().excelFun(Sheet, "meters", "displayName", "M-200");
             Assert.That(row["displayName"], Is.EqualTo("M-200"));
             Assert.That(row["vmaxConsump"], Is.EqualTo("6000"));
+        }
+
+        [Test]
+        public void ExcelFunGivesNoRowForAModelOrAColumnNotInTheSheet()
+        {
+            Assert.That(new ExcelController().excelFun(Sheet, "meters", "displayName", "M-10"), Is.Null);  // not the M-100 row
+            Assert.That(new ExcelController().excelFun(Sheet, "meters", "modelName", "M-100"), Is.Null);
         }
 
         [Test]

@@ -17,6 +17,7 @@ namespace AutomationProject.Tests
     public class JobTests
     {
         private static ScenarioController scenario;
+        private static bool passwordMasked;
         private static readonly string Today = DateTime.Now.DayOfWeek.ToString().ToUpper();
         private BuildingBlocksController bb;
         private DateTime startOfTest;
@@ -32,6 +33,7 @@ namespace AutomationProject.Tests
                     Thread.Sleep(200);
                 form.Invoke(new Action(() =>
                 {
+                    passwordMasked = ((TextBox)form.Controls["PasswordInput"]).PasswordChar != '\0';
                     form.Controls["userNameInput"].Text = Environment.GetEnvironmentVariable("PORTAL_USER");
                     form.Controls["PasswordInput"].Text = Environment.GetEnvironmentVariable("PORTAL_PASSWORD");
                     form.Controls["testerNameInput"].Text = "tests";
@@ -42,6 +44,7 @@ namespace AutomationProject.Tests
             scenario = new ScenarioController();
             Assert.That(await scenario.init(), Is.True);
             Assert.That(DataBase.editDictionary["Meter model"], Is.EqualTo("'M-100'"));
+            Assert.That(passwordMasked, Is.True, "the password shows on screen");
         }
 
         // what executeTest does for each test of a scenario
@@ -101,6 +104,8 @@ namespace AutomationProject.Tests
             Assert.That(Step("{\"step\": \"recurringPolicy\", \"policyName\": \"every day\", \"timeFrame\": {\"relativeStartTime\": \"0\", \"relativeEndTime\": \"60\", \"daysOfWeek\": [\"" + Today + "\"]}, " + Policy(2, Adaptive) + "}"), Is.True);
             InConsole("PERIODIC");
             Assert.That(Step("{\"step\": \"isPolicyCurrent\", \"policyId\": 2, \"maxWaitTimeout\": 3}"), Is.True);
+            Assert.That(Step("{\"step\": \"isPolicyCurrent\", \"policyId\": 1, \"maxWaitTimeout\": 1}"), Is.False);  // the default gave way
+            NoMoreSent("policy", 30);
         }
 
         [Test, Order(3)]
@@ -126,6 +131,7 @@ namespace AutomationProject.Tests
             Assert.That(Step("{\"step\": \"valveChange\", \"action\": \"close\", \"commandId\": \"777\"}"), Is.True);
             Assert.That(Step("{\"step\": \"indicationsCheck\", \"valveNumber\": \"1\", \"expectedIndication\": \"CLOSE\"}"), Is.True);
             Assert.That(PortalRow("OP_EVT_VLV_CLSVLV")["OwnerId"], Is.EqualTo("777"));
+            Assert.That(PortalController.closeValveVerificationPortal(startOfTest, "77"), Is.False);
             Assert.That(Step("{\"step\": \"valveChange\", \"action\": \"open\"}"), Is.True);
             Assert.That(Step("{\"step\": \"indicationsCheck\", \"valveNumber\": \"1\", \"expectedIndication\": \"CLOSE\"}"), Is.False);
         }

@@ -48,16 +48,23 @@ namespace AutomationProject
                 }
             }
 
+            Excel.Range oRng = null;
+            if (columnForSearch != 0)
+            {
             Excel.Range tmp = (Excel.Range)xlWorksheet.Columns[columnForSearch];
-            Excel.Range oRng = tmp.Find(columnValue, System.Type.Missing,
-            Excel.XlFindLookIn.xlValues, Excel.XlLookAt.xlPart,
+            oRng = tmp.Find(columnValue, System.Type.Missing,
+            Excel.XlFindLookIn.xlValues, Excel.XlLookAt.xlWhole,
             Excel.XlSearchOrder.xlByRows, Excel.XlSearchDirection.xlNext,
             System.Type.Missing,System.Type.Missing, System.Type.Missing);
+            }
 
+            // preparing the dictionary, none when the column or the value isn't in the sheet
+            excelContent = null;
+            if (oRng != null)
+            {
             int targetRow = oRng.Row;
-
-            // preparing the dictionary
             excelContent = excelRowToDictionary(targetRow, colCount, xlWorksheet);
+            }
 
             //release excel runtime
             xlApp.Workbooks.Close();
@@ -74,11 +81,11 @@ namespace AutomationProject
             {
                 Excel.Range xlP2Range = (Excel.Range)xlWorksheet.Cells[targetRow, col];
                 Excel.Range xlP1Range = (Excel.Range)xlWorksheet.Cells[1, col];
-                if (xlP2Range.Value2 != null)
+                if (xlP2Range.Value2 != null && xlP1Range.Value2 != null)
                 {
                     string excelValue = xlP2Range.Value2.ToString();
                     string excelField = xlP1Range.Value2.ToString();
-                    dictToRet.Add(excelField, excelValue);
+                    dictToRet[excelField] = excelValue;
                 }
             }
             return dictToRet;

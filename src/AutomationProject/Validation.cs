@@ -76,7 +76,7 @@ namespace AutomationProject
         private bool compareDictionariesPolicy(Dictionary<string, string> policyPortal, Dictionary<string, string> policyTerminal)
         {
             var (resBool, policyTypeVal) = getDictionaryValue(policyPortal, "Policy type");
-            if (!checkEqualField(policyPortal, policyTerminal, "Policy type"))
+            if (!checkEqualField(policyPortal, policyTerminal, "Policy type") || !resBool)
             {
                 return false;
             }
@@ -229,10 +229,12 @@ namespace AutomationProject
         public async Task<bool> currentPolicyCheck(String policyId, int maxTimeout)
         {
             bool res = false;
+            bool timeOut = false;
             var waitTask = Task.Run(async () =>
             {
                 while (res == false)
                 {
+                    if (timeOut) return;
                     var terVer = TerminalControler.parsePolicy();
                     List<Dictionary<string, string>> resT = await terVer;
                     if (resT == null)
@@ -271,6 +273,7 @@ namespace AutomationProject
             var timeMaxTask = Task.Delay((int)TimeSpan.FromMinutes(maxTimeout).TotalMilliseconds);
             if (waitTask != await Task.WhenAny(waitTask, timeMaxTask))
             {
+                timeOut = true;
                 Report.detailOutput.WriteLine("current policy with id={0} check fail, after {1} minutes", policyId, maxTimeout);
                 res = false;
             }
@@ -328,7 +331,7 @@ namespace AutomationProject
         public async Task<bool> downloadVersionVer(string version,bool doUpgrade)
         {
             string currentVersion = PortalController.getCurrentVersionNumber();
-            string verForVerPortal = "IL";
+            string verForVerPortal = "IL.bin";
             if (currentVersion !=null)
             {
                 if (await versionNumberVerification(currentVersion) == false)
@@ -461,6 +464,10 @@ namespace AutomationProject
             string model = editFields["Meter model"].Replace("\'", "");
             Dictionary<string, string> excelDict;
             excelDict = excelController.excelFun("PN_parameters_PRD_ver 1.3.xlsx", "meters", "displayName", model);
+            if (excelDict == null)
+            {
+                return (false, editFields, productConfigDict);
+            }
             float pulseHe = 0;
             if (excelDict.ContainsKey("pulseRatio"))
             {

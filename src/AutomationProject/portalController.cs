@@ -140,7 +140,8 @@ namespace AutomationProject
                 try
                 {
                     // first step 
-                    getInputFromUser();
+                    if (!getInputFromUser())
+                        return false;
                     // maximize window
                     driver.Manage().Window.Maximize();
                     // open login screen
@@ -254,7 +255,7 @@ namespace AutomationProject
             dict.Add("end time", time.endTime);
             dict.Add("relative start time", time.relativeStartTime);
             dict.Add("relative end time", time.relativeEndTime);
-            dict.Add("days = {0} ", String.Join(",", time.daysOfWeek));
+            dict.Add("days", String.Join(",", time.daysOfWeek));
 
         }
 
@@ -675,6 +676,10 @@ namespace AutomationProject
             {
                 var (startTime,endTime)= calculateRelativeTime(timeAndDate.relativeStartTime, timeAndDate.relativeEndTime);
                 var (startDate,endDate)= calculateRelativeDay(timeAndDate.relativeStartDate,timeAndDate.relativeEndDate);
+                if ((startTime == null && endTime == null) || (startDate == null && endDate == null))
+                {
+                    return false;
+                }
 
                 startDateTime = startDate;
                 endDateTime = endDate;
@@ -687,11 +692,6 @@ namespace AutomationProject
                 dt = DateTime.Parse(endDateTime);
                 dt = dt.AddHours(-3);
                 endDateTime = dt.ToString("dd/MM/yyyy HH:mm");
-
-                if (startTime == null && endTime == null)
-                {
-                    return false;
-                }
 
                 if (!setDateAndTime(startDate, endDate, startTime, endTime))
                     return false;
@@ -1038,7 +1038,8 @@ namespace AutomationProject
                 driver.FindElement(By.Id("policy_start_date")).Click();
                 driver.FindElement(By.CssSelector("#date_start .glyphicon")).Click();
                 // time
-                setTime(start_hour, start_minute,"start");
+                if (!setTime(start_hour, start_minute,"start"))
+                    return false;
 
                 // open end date selection
                 driver.FindElement(By.Id("policy_start_date")).Click();
@@ -1046,7 +1047,8 @@ namespace AutomationProject
                 driver.FindElement(By.Id("policy_end_date")).Click();
                 driver.FindElement(By.CssSelector("#date_end .glyphicon")).Click();
 
-                setTime(end_hour, end_minute,"end");
+                if (!setTime(end_hour, end_minute,"end"))
+                    return false;
 
                 driver.FindElement(By.Id("policy_end_date")).Click();
 
@@ -1313,14 +1315,14 @@ namespace AutomationProject
                 }
                 catch (NoSuchElementException e)
                 {
-                    Console.WriteLine("exception is thrown", e.Message);
-                    Report.logOut.WriteLine("exception is thrown", e.Message);
+                    Console.WriteLine("exception is thrown {0}", e.Message);
+                    Report.logOut.WriteLine("exception is thrown {0}", e.Message);
                     continue;
                 }
                 catch (WebDriverTimeoutException e)
                 {
-                    Console.WriteLine("exception is thrown", e.Message);
-                    Report.logOut.WriteLine("exception is thrown", e.Message);
+                    Console.WriteLine("exception is thrown {0}", e.Message);
+                    Report.logOut.WriteLine("exception is thrown {0}", e.Message);
                     continue;
                 }
                 catch (WebDriverException)
@@ -1395,7 +1397,7 @@ namespace AutomationProject
                     }
                     catch (NoSuchElementException)
                     {
-                        continue;
+                        return false;
                     }
 
                 } while (policiesLeftToDelete > 0);
@@ -2505,7 +2507,7 @@ namespace AutomationProject
         {
             var tabtext = "No respond";
             IList<IWebElement> entries = getCommandList("request", tabtext);
-            if (entries.Count == 0)
+            if (entries != null && entries.Count == 0)
             {
                 return true;
             }
@@ -3066,7 +3068,7 @@ namespace AutomationProject
         {
             Dictionary<string,string> commandsHeader = getCommandsHeader();
             string version;
-            if(commandsHeader.TryGetValue("Version",out version))
+            if(commandsHeader != null && commandsHeader.TryGetValue("Version",out version))
             {
                 return version;
             }
@@ -3082,7 +3084,7 @@ namespace AutomationProject
         {
             Dictionary<string, string> commandsHeader = getCommandsHeader();
             string versionInPortal;
-            if (commandsHeader.TryGetValue("Version", out versionInPortal))
+            if (commandsHeader != null && commandsHeader.TryGetValue("Version", out versionInPortal))
             {
                 if (version.Equals(versionInPortal))
                 {
@@ -3142,7 +3144,8 @@ namespace AutomationProject
         /// <returns></returns>
         public static Dictionary<string,string> getEditFields()
         {
-             openEditPage();
+             if (!openEditPage())
+                return null;
             Dictionary<string, string> editFields = new Dictionary<string, string>();
             string labelText="";
             string value="";
@@ -3356,7 +3359,7 @@ namespace AutomationProject
                 }
                 catch (StaleElementReferenceException)
                 {
-                    commandContentList = cur.FindElements(By.TagName("td"));
+                    return null; // the table changed while it was read: the next try reads it anew
                 }
                 catch (NoSuchElementException)
                 {
@@ -3393,7 +3396,7 @@ namespace AutomationProject
                         string field;
                         if (dictContent.TryGetValue(verField, out field))
                         {
-                            if (field.Contains(verValue))
+                            if (field.Equals(verValue))
                             {
                                 return dictContent;
                             }
@@ -3627,7 +3630,7 @@ namespace AutomationProject
             string field;
             if (commandDict.TryGetValue(verField, out field))
             {
-                if (field.Contains(verValue))
+                if (field.Equals(verValue))
                 {
                     return commandDict;
                 }
@@ -3643,12 +3646,12 @@ namespace AutomationProject
         {
             int ttry = 0;
             int t = 4;
-            Dictionary<string, string> resDict = new Dictionary<string, string>();
             while (ttry < t)
             {
                 ttry++;
                 try
                 {
+                    Dictionary<string, string> resDict = new Dictionary<string, string>();
                     driver.Navigate().GoToUrl(test_url);
                     wait.Until(ExpectedConditions.ElementIsVisible(By.LinkText("Commands")));
                     driver.FindElement(By.LinkText("Commands")).Click();
@@ -3666,14 +3669,14 @@ namespace AutomationProject
                 }
                 catch (NoSuchElementException e)
                 {
-                    Console.WriteLine("exception is thrown", e.Message);
-                    Report.logOut.WriteLine("exception is thrown", e.Message);
+                    Console.WriteLine("exception is thrown {0}", e.Message);
+                    Report.logOut.WriteLine("exception is thrown {0}", e.Message);
                     continue;
                 }
                 catch (WebDriverTimeoutException e)
                 {
-                    Console.WriteLine("exception is thrown", e.Message);
-                    Report.logOut.WriteLine("exception is thrown", e.Message);
+                    Console.WriteLine("exception is thrown {0}", e.Message);
+                    Report.logOut.WriteLine("exception is thrown {0}", e.Message);
                     continue;
                 }
                 catch (WebDriverException)
@@ -3740,14 +3743,14 @@ namespace AutomationProject
                 }
                 catch (NoSuchElementException e)
                 {
-                    Console.WriteLine("exception is thrown", e.Message);
-                    Report.logOut.WriteLine("exception is thrown", e.Message);
+                    Console.WriteLine("exception is thrown {0}", e.Message);
+                    Report.logOut.WriteLine("exception is thrown {0}", e.Message);
                     continue;
                 }
                 catch (WebDriverTimeoutException e)
                 {
-                    Console.WriteLine("exception is thrown", e.Message);
-                    Report.logOut.WriteLine("exception is thrown", e.Message);
+                    Console.WriteLine("exception is thrown {0}", e.Message);
+                    Report.logOut.WriteLine("exception is thrown {0}", e.Message);
                     continue;
                 }
                 catch (WebDriverException)

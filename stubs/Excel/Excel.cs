@@ -9,7 +9,7 @@ using ExcelDataReader;
 namespace Microsoft.Office.Interop.Excel
 {
     public enum XlFindLookIn { xlValues }
-    public enum XlLookAt { xlPart }
+    public enum XlLookAt { xlWhole }
     public enum XlSearchOrder { xlByRows }
     public enum XlSearchDirection { xlNext }
 
@@ -124,7 +124,7 @@ namespace Microsoft.Office.Interop.Excel
 
         public object Value2 => sheet.ValueAt(Row, Column);
 
-        // the first cell, by rows, whose text contains what (xlPart); null when there is none
+        // the first cell, by rows, whose text is what (xlWhole); null when there is none
         public Range Find(object What, object After, XlFindLookIn LookIn, XlLookAt LookAt,
             XlSearchOrder SearchOrder, XlSearchDirection SearchDirection, object MatchCase, object MatchByte, object SearchFormat)
         {
@@ -133,7 +133,7 @@ namespace Microsoft.Office.Interop.Excel
                 for (int c = Column; c < Column + Columns.Count; c++)
                 {
                     object value = sheet.ValueAt(r, c);
-                    if (value != null && value.ToString().Contains(wanted))
+                    if (value != null && value.ToString() == wanted)
                         return new Range(sheet, r, c, 1, 1);
                 }
             return null;
