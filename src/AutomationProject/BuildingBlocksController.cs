@@ -195,7 +195,7 @@ namespace AutomationProject
         public async Task<bool> stallProgram(Dictionary<string, object> args)
         {
             int timeout = getTimeout(args);
-            await Task.Delay((int)TimeSpan.FromSeconds((double)timeout).TotalMilliseconds);
+            await Task.Delay((int)TimeSpan.FromSeconds(timeout).TotalMilliseconds);
             return true;
         }
 
@@ -461,7 +461,7 @@ namespace AutomationProject
             int waitTimeout = getTimeout(arguments);
             string resultToGet = getExpectedResult(arguments);
             if (resultToGet == null) { return false; }
-            return await valid.validateInTreminal(resultToGet, waitTimeout);
+            return await valid.validateInTerminal(resultToGet, waitTimeout);
         }
 
         public async Task<bool> freeSearchInTerminal(Dictionary<string, object> arguments)
@@ -470,7 +470,7 @@ namespace AutomationProject
             string wantedWord = getExpectedResult(arguments);
             if (wantedWord == null) { return false; }
             string resultForPrint = "Search in terminal " + wantedWord + " with timeout: " + waitTimeout.ToString();
-            return await valid.validateInTreminalFree(wantedWord, waitTimeout);
+            return await valid.validateInTerminalFree(wantedWord, waitTimeout);
         }
 
         public async Task<bool> sendCommandInterminal(Dictionary<string, object> arguments)
@@ -492,7 +492,7 @@ namespace AutomationProject
                 Report.detailOutput.WriteLine("valve number isn't specifed in indications check");
                 return false;
             }
-            var valveNUm = obj.ToString();
+            var valveNum = obj.ToString();
 
             object obj2;
             if (!arguments.TryGetValue("expectedIndication", out obj2))
@@ -502,7 +502,7 @@ namespace AutomationProject
             }
             var expectedInd = obj2.ToString();
 
-            return await valid.indicationsCheck(valveNUm, expectedInd);
+            return await valid.indicationsCheck(valveNum, expectedInd);
         }
 
         public async Task<bool> consumptionGoesUp(Dictionary<string, object> arguments)

@@ -121,16 +121,16 @@ namespace AutomationProject
                     { 
                         if (float.TryParse(value2, out f))//value is a number
                         {
-                            int value1ToPulse = (int)Math.Round(f / pulseRatio);
-                            int value1ToPulsePerHour = (int)Math.Round((2048 * (pulseRatio / f)) * 3600);
-                            string excelValue = ((int)Math.Round(f / pulseRatio)).ToString();
-                            string excelValueHour = ((int)Math.Round((2048 * (pulseRatio / f)) * 3600)).ToString();
+                            int excelToPulse = (int)Math.Round(f / pulseRatio);
+                            int excelToPulsePerHour = (int)Math.Round((2048 * (pulseRatio / f)) * 3600);
+                            string excelValue = excelToPulse.ToString();
+                            string excelValueHour = excelToPulsePerHour.ToString();
                             if (value1.Equals(excelValue))
                             {
                                 Console.WriteLine("Difference in units in field {0}: value in excel is in Liters", keyValuePair.Key);
                                 Report.detailOutput.WriteLine("Difference in units in field {0}: value in excel is in Liters", keyValuePair.Key);
                             }
-                            else if (Math.Abs(val1 - value1ToPulse) < 300)
+                            else if (Math.Abs(val1 - excelToPulse) < 300)
                             {
                                 Console.WriteLine("Difference in units in field {0} with a small deviation: value in excel is in Liters", keyValuePair.Key);
                                 Report.detailOutput.WriteLine("Difference in units in field {0} with a small deviation: value in excel is in Liters", keyValuePair.Key);
@@ -141,7 +141,7 @@ namespace AutomationProject
                                 Console.WriteLine("Difference in units in field {0}: value in excel is in Liters per Hour", keyValuePair.Key);
                                 Report.detailOutput.WriteLine("Difference in units in field {0}: value in excel is in Liters per Hour", keyValuePair.Key);
                             }
-                            else if (Math.Abs(val1 - value1ToPulsePerHour) < 300)
+                            else if (Math.Abs(val1 - excelToPulsePerHour) < 300)
                             {
                                 Console.WriteLine("Difference in units in field {0} with a small deviation: value in excel is in Liters per Hour", keyValuePair.Key);
                                 Report.detailOutput.WriteLine("Difference in units in field {0} with a small deviation: value in excel is in Liters per Hour", keyValuePair.Key);

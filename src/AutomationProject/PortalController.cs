@@ -234,7 +234,7 @@ namespace AutomationProject
             dict.Add("Policy type", "DEFAULT");
             dict.Add("AutoShutOff", autoShutoff.ToString());
             dict.Add("Valve Action", valve.ToString());
-            createDetectionModeTExt(dict, mode);
+            createDetectionModeText(dict, mode);
         }
 
         /// <summary>
@@ -289,7 +289,7 @@ namespace AutomationProject
             dict.Add("name", name);
             dict.Add("AutoShutOff", autoShutoff.ToString());
             dict.Add("Valve Action", valve.ToString());
-            createDetectionModeTExt(dict, mode);
+            createDetectionModeText(dict, mode);
         }
 
         /// <summary>
@@ -297,7 +297,7 @@ namespace AutomationProject
         /// </summary>
         /// <param name="dict"></param>
         /// <param name="mode"></param>
-        private static void createDetectionModeTExt(Dictionary<string, string> dict, detectionMode mode)
+        private static void createDetectionModeText(Dictionary<string, string> dict, detectionMode mode)
         {
             dict.Add("Detection Mode", mode.detectionModeInner.ToString());
             switch (mode.detectionModeInner)
@@ -502,8 +502,7 @@ namespace AutomationProject
                 var (relativeStart,relativeEnd)= calculateRelativeTime(dateAndTime.relativeStartTime,
                     dateAndTime.relativeEndTime);
 
-                (string, string) test = (relativeStart, relativeEnd);
-                if (test.Item1 == null && test.Item2 == null)
+                if (relativeStart == null && relativeEnd == null)
                 {
                     return false;
                 }
@@ -863,11 +862,11 @@ namespace AutomationProject
         /// <returns></returns>
         private static bool setDateAndTime(string startDate,string endDate,string startTime,string endTime)
         {
-            int ttry = 0;
-            int t = 3;
-            while (ttry<t)
+            int tryLimit = 0;
+            int times = 3;
+            while (tryLimit<times)
             {
-                ttry++;
+                tryLimit++;
                 try
                 {
                     DateTime start = Convert.ToDateTime(startDate);
@@ -1309,8 +1308,7 @@ namespace AutomationProject
                     IWebElement recurring = driver.FindElement(By.Id(tabName));
                     var recurringList = recurring.FindElements(By.XPath(".//table[@class='table table-striped table-bordered event_history_table']/tbody"));
                     var tableContent = recurringList[0];
-                    IList<IWebElement> policyTableList = null;
-                    policyTableList =tableContent.FindElements(By.XPath("./tr"));
+                    IList<IWebElement> policyTableList = tableContent.FindElements(By.XPath("./tr"));
                     return policyTableList;
                 }
                 catch (NoSuchElementException e)
@@ -1465,10 +1463,10 @@ namespace AutomationProject
         private static bool openRecurringTab()
         {
             int times = 4;
-            int tryt = 0;
-            while (tryt < times)
+            int tryLimit = 0;
+            while (tryLimit < times)
             {
-                tryt++;
+                tryLimit++;
                 try
                 {
                     wait.Until(ExpectedConditions.ElementIsVisible(By.LinkText("Recurring Policy")));
@@ -1498,10 +1496,10 @@ namespace AutomationProject
         private static bool openExceptionTab()
         {
             int times = 4;
-            int tryt = 0;
-            while (tryt < times)
+            int tryLimit = 0;
+            while (tryLimit < times)
             {
-                tryt++;
+                tryLimit++;
                 try
                 {
                     wait.Until(ExpectedConditions.ElementIsVisible(By.LinkText("Policy Exceptions")));
@@ -1530,12 +1528,12 @@ namespace AutomationProject
         /// <returns>true if succeeded</returns>
         private static bool InsertNewCommand(string command)
         {
-            int tryt = 0;
-            int numOtTry = 4;
+            int tryLimit = 0;
+            int numOfTry = 4;
             bool success = true;
-            while (tryt < numOtTry)
+            while (tryLimit < numOfTry)
             {
-                tryt++;
+                tryLimit++;
                 try
                 {
                     success = true;
@@ -1930,8 +1928,7 @@ namespace AutomationProject
         public static bool sendDeleteValveError()
         {
             string command = "Delete valve error flag -- OP_REQ_CLEAN_VALVE_ERROR";
-            bool value = SendCommand(command);
-            return value;
+            return SendCommand(command);
         }
 
         /// <summary>
@@ -2098,8 +2095,8 @@ namespace AutomationProject
                     DataBase.leakType typeofend = getLeakType(arguments);
                     return WaitAndRefresh(timeout, 20, endOfLeakVerP, dateAndTime, typeofend);
                 case "ignoreReminder":
-                    DataBase.leakType typeSpot = getLeakType(arguments);
-                    return WaitAndRefresh(timeout, 20, ignoreNotificationVer, dateAndTime, typeSpot);
+                    DataBase.leakType typeOfLeakI = getLeakType(arguments);
+                    return WaitAndRefresh(timeout, 20, ignoreNotificationVer, dateAndTime, typeOfLeakI);
                 case "firstAttemptToClose":
                     return WaitAndRefresh(timeout, 20, attemptToCloseVerPortal, dateAndTime,"FIRST");
                 case "secondAttemptToClose":
@@ -2288,7 +2285,7 @@ namespace AutomationProject
         /// <param name="time">start of ceck time</param>
         /// <param name="version">version to check its upgrade</param>
         /// <returns></returns>
-        public static bool versionDownloadVerPOrtal(DateTime time,string version)
+        public static bool versionDownloadVerPortal(DateTime time,string version)
         {
             string resName = "OP_RES_DBM_WORKSET_DNLD";
             string evtName = "OP_EVT_DBM_WORKSET_DNLD";
@@ -2685,19 +2682,19 @@ namespace AutomationProject
             }
 
             Dictionary<string, string> evtDict;
-            string leafL;
+            string leakLevel;
             for (int i = 0; i < 6; i++)
             {
                 evtDict = getResContentDict(evtName, "LeakType", i.ToString(), time);
                 if (evtDict == null)
                     return false;
-                if (!evtDict.TryGetValue(evtLeaklevel, out leafL))
+                if (!evtDict.TryGetValue(evtLeaklevel, out leakLevel))
                 {
                     return false;
                 }
                 else
                 {
-                    if (!leafL.Equals("0"))
+                    if (!leakLevel.Equals("0"))
                         return false;
                 }
             }
@@ -3105,11 +3102,11 @@ namespace AutomationProject
         /// <returns></returns>
         private static bool openEditPage()
         {
-            int ttry = 0;
-            int t = 4;
-            while (ttry < t)
+            int tryLimit = 0;
+            int times = 4;
+            while (tryLimit < times)
             {
-                ttry++;
+                tryLimit++;
                 try
                 {
                     driver.Navigate().GoToUrl(test_url);
@@ -3280,11 +3277,11 @@ namespace AutomationProject
         /// <returns></returns>
         public static Dictionary<string, string> getProductVal()
         {
-            int ttry = 0;
-            int t = 3;
-            while (ttry < t)
+            int tryLimit = 0;
+            int times = 3;
+            while (tryLimit < times)
             {
-                ttry++;
+                tryLimit++;
                 try
                 {
                     driver.Navigate().GoToUrl(test_url);
@@ -3644,11 +3641,11 @@ namespace AutomationProject
         /// <returns></returns>
         private static Dictionary<string, string> getCommandsHeader()
         {
-            int ttry = 0;
-            int t = 4;
-            while (ttry < t)
+            int tryLimit = 0;
+            int times = 4;
+            while (tryLimit < times)
             {
-                ttry++;
+                tryLimit++;
                 try
                 {
                     Dictionary<string, string> resDict = new Dictionary<string, string>();
@@ -3698,11 +3695,11 @@ namespace AutomationProject
         /// <returns></returns>
         private static IList<IWebElement> getCommandList(string commandType, string tab)
         {
-            int ttry = 0;
-            int t = 4;
-            while (ttry < t)
+            int tryLimit = 0;
+            int times = 4;
+            while (tryLimit < times)
             {
-                ttry++;
+                tryLimit++;
                 try
                 {
                     driver.Navigate().GoToUrl(test_url);

@@ -18,15 +18,13 @@ namespace AutomationProject
         private string getFullPath(string fileName)
         {
             string path = Directory.GetParent(Directory.GetCurrentDirectory()).Parent.FullName;
-            string path2 = Path.Combine(path, "data", fileName);
-            return path2;
+            return Path.Combine(path, "data", fileName);
         }
 
-        private string getDirectoryPAth(string directoryName)
+        private string getDirectoryPath(string directoryName)
         {
             string path = Directory.GetParent(Directory.GetCurrentDirectory()).Parent.FullName;
-            string path2 = Path.Combine(path, "data", directoryName) + Path.DirectorySeparatorChar;
-            return path2;
+            return Path.Combine(path, "data", directoryName) + Path.DirectorySeparatorChar;
         }
 
         private TextReader OpenTextFile(string fileName)

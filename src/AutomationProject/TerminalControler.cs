@@ -296,8 +296,8 @@ namespace AutomationProject
                 Report.detailOutput.WriteLine("failed to find current policy");
                 return false;
             }
-            (int warningThreshold, int closeTHreshold) = getThresholds(currentPolicy, typeOfLeak);
-            if (warningThreshold == -1 || closeTHreshold==-1)
+            (int warningThreshold, int closeThreshold) = getThresholds(currentPolicy, typeOfLeak);
+            if (warningThreshold == -1 || closeThreshold==-1)
             {
                 return false;
             }
@@ -310,7 +310,7 @@ namespace AutomationProject
             }
             else if (thresholdKind.Equals("closeThreshold"))
             {
-                if (buffers[len - 1] >= closeTHreshold && buffers[len - 2] < closeTHreshold)// if passed the threshold and then got to it
+                if (buffers[len - 1] >= closeThreshold && buffers[len - 2] < closeThreshold)// if passed the threshold and then got to it
                 {
                     return true;
                 }
@@ -338,7 +338,7 @@ namespace AutomationProject
         {
             string pattern = @"Warning - (\d+)";
             string warningStr = Regex.Match(detectionMode, pattern).Groups[1].Value;
-            pattern = pattern = @"Close - (\d+)";
+            pattern = @"Close - (\d+)";
             string closeStr = Regex.Match(detectionMode, pattern).Groups[1].Value;
             if(!int.TryParse(warningStr,out int WarningT) || !int.TryParse(closeStr, out int CloseT))
             {
@@ -909,8 +909,7 @@ namespace AutomationProject
         }
         public static String getTestLog()
         {
-            var log = testCaseLog;
-            return log;
+            return testCaseLog;
         }
         public static void startTestLog()
         {

@@ -155,8 +155,8 @@ namespace AutomationProject
                 Report.detailOutput.WriteLine("No warning threshold in portal dictionary");
                 return false;
             }
-            string re1 = "Warning - (\\d+)";    // Specific Character Sequence 1
-            var match = Regex.Match(terminalValues, re1);
+            string pattern = "Warning - (\\d+)";
+            var match = Regex.Match(terminalValues, pattern);
             string warningTerminalValue = match.Groups[1].Value;
             if (compareTwoThresholds(warningPortalValue, warningTerminalValue))
             {
@@ -172,8 +172,8 @@ namespace AutomationProject
                 Report.detailOutput.WriteLine("No close threshold in portal dictionary");
                 return false;
             }
-            re1 = "Close - (\\d+)";    // Specific Character Sequence 1
-            match = Regex.Match(terminalValues, re1);
+            pattern = "Close - (\\d+)";
+            match = Regex.Match(terminalValues, pattern);
             string closeTerminalValue = match.Groups[1].Value;
             if (compareTwoThresholds(closePortalValue, closeTerminalValue))
             {
@@ -207,17 +207,17 @@ namespace AutomationProject
 
         private bool checkEqualField(Dictionary<string, string> portalDict, Dictionary<string, string> terminalDictionary, string field)
         {
-            var (fres, fironPortal) = getDictionaryValue(portalDict, field);
-            var (sres, firstIron) = getDictionaryValue(terminalDictionary, field);
+            var (fres, portalValue) = getDictionaryValue(portalDict, field);
+            var (sres, terminalValue) = getDictionaryValue(terminalDictionary, field);
             if (!fres || !sres)
             {
                 Report.detailOutput.WriteLine("no {0} in one of - portal or terminal", field);
             }
             else
             {
-                if (!fironPortal.Equals(firstIron))
+                if (!portalValue.Equals(terminalValue))
                 {
-                    Report.detailOutput.WriteLine("{0} is different in portal {1} and terminal {2}", field, fironPortal, firstIron);
+                    Report.detailOutput.WriteLine("{0} is different in portal {1} and terminal {2}", field, portalValue, terminalValue);
                     return false;
                 }
             }
@@ -342,7 +342,7 @@ namespace AutomationProject
             }
             string versionVerValue = version + verForVerPortal;
 
-            bool res = PortalController.WaitAndRefresh(30, 120, PortalController.versionDownloadVerPOrtal, startOfTest, versionVerValue);
+            bool res = PortalController.WaitAndRefresh(30, 120, PortalController.versionDownloadVerPortal, startOfTest, versionVerValue);
             if (res == false)
             {
                 Console.WriteLine("upgarde version check portal : fail");
@@ -468,15 +468,15 @@ namespace AutomationProject
             {
                 return (false, editFields, productConfigDict);
             }
-            float pulseHe = 0;
+            float pulseRatio = 0;
             if (excelDict.ContainsKey("pulseRatio"))
             {
                 string numPulse = excelDict["pulseRatio"];
-                pulseHe = float.Parse(numPulse);
+                pulseRatio = float.Parse(numPulse);
             }
 
 
-            bool comp = ExcelController.compareDictionaryToExcel(productConfigDict, excelDict, pulseHe);
+            bool comp = ExcelController.compareDictionaryToExcel(productConfigDict, excelDict, pulseRatio);
             return (comp, editFields, productConfigDict);
         }
 
@@ -584,8 +584,8 @@ namespace AutomationProject
         }
         public bool resetVerPortal()
         {
-            bool fi = PortalController.WaitAndRefresh(10, 20, PortalController.resetVerP, startOfTest);
-            if (fi == true)
+            bool res = PortalController.WaitAndRefresh(10, 20, PortalController.resetVerP, startOfTest);
+            if (res == true)
             {
                 Console.WriteLine("---------------reset command: pass  ---------------------------");
                 Report.detailOutput.WriteLine("reset command portal check: pass");
@@ -595,7 +595,7 @@ namespace AutomationProject
                 Console.WriteLine("---------------reset command check: fail ---------------------------");
                 Report.detailOutput.WriteLine("reset command portal check: fail");
             }
-            return fi;
+            return res;
         }
         public async Task<bool> resetVerTerminal()
         {
@@ -679,7 +679,7 @@ namespace AutomationProject
         }
 
 
-        public async Task<bool> validateInTreminal(string command, int timeout)
+        public async Task<bool> validateInTerminal(string command, int timeout)
         {
             return await TerminalControler.validateCommand(command, timeout);
         }
@@ -694,7 +694,7 @@ namespace AutomationProject
             bool resetPort = PortalController.resetEventSearch(startOfTest);
             return resetPort;
         }
-        public async Task<bool> validateInTreminalFree(string search, int timeout)
+        public async Task<bool> validateInTerminalFree(string search, int timeout)
         {
             return await TerminalControler.freeSearchInTerminal(search, timeout);
         }

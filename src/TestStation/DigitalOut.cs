@@ -4,9 +4,9 @@ namespace TestStation
 {
     class DigitalOut : Output
     {
-        private Task _digitalgOutTask;
+        private Task _digitalOutTask;
         private DOChannel _digitalOutput;
-        private DigitalSingleChannelWriter _digitalWriterwr;
+        private DigitalSingleChannelWriter _digitalWriter;
 
         public DigitalOut() : base()
         {
@@ -14,14 +14,14 @@ namespace TestStation
 
         public override void init()
         {
-            _digitalgOutTask = new Task();
-            _digitalOutput = _digitalgOutTask.DOChannels.CreateChannel("Dev1/port0/line1", "do",ChannelLineGrouping.OneChannelForEachLine);
-            _digitalWriterwr = new DigitalSingleChannelWriter(_digitalgOutTask.Stream);
+            _digitalOutTask = new Task();
+            _digitalOutput = _digitalOutTask.DOChannels.CreateChannel("Dev1/port0/line1", "do",ChannelLineGrouping.OneChannelForEachLine);
+            _digitalWriter = new DigitalSingleChannelWriter(_digitalOutTask.Stream);
         }
 
         public override void setOutput(double data)
         {
-            _digitalWriterwr.WriteSingleSampleSingleLine(true, 0 < data);
+            _digitalWriter.WriteSingleSampleSingleLine(true, 0 < data);
         }
     }
 }
