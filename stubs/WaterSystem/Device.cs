@@ -58,6 +58,7 @@ namespace WaterSystem
         public readonly string[] Builds = { "4.1.10", "4.2.0", "4.2.1" };
         public const double PulseRatio = 1; // liters per pulse: the edit page's Pulse ratio (M-100)
         public const double VmaxConsump = 3000; // the product page's vmaxConsump (M-100)
+        private const int UpgradeSeconds = 40; // with do_upgrade 1 the old firmware runs this long: download, then upgrade
         private bool valveOpen = true;
         private int nextRowId = 1, nextPolicyId = 2;
 
@@ -195,7 +196,10 @@ namespace WaterSystem
                         Respond(request, res);
                         Respond(request, evt);
                         if (Field(request, "do_upgrade") == "1")
-                            Firmware = Field(request, "ServerFileName").Replace("IL.bin", "");
+                        {
+                            string build = Field(request, "ServerFileName").Replace("IL.bin", "");
+                            Run(() => { Thread.Sleep(UpgradeSeconds * 1000); Firmware = build; });
+                        }
                         break;
                     default:
                         Respond(request, res);
